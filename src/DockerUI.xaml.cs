@@ -110,10 +110,10 @@ namespace Circular.CorelDraw
                 OpenExternal(args.Uri);
             };
             core.SetVirtualHostNameToFolderMapping(
-                "panel.circular.local", Path.Combine(AddonDir, "client"),
+                PanelSecurity.PanelHost, Path.Combine(AddonDir, "client"),
                 CoreWebView2HostResourceAccessKind.Deny);
             core.WebMessageReceived += OnMessage;
-            core.Navigate("https://panel.circular.local/index.html");
+            core.Navigate(PanelSecurity.PanelStartUrl);
 
             StartWatching();
         }
