@@ -1,9 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Text;
+using System.Text.Json;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -67,7 +68,7 @@ namespace Circular.CorelDraw
                 catch (Exception e)
                 {
                     Status.Text = "Para usar Circular hace falta Microsoft Edge WebView2 Runtime. " +
-                                  "Descargalo de microsoft.com/edge/webview2 y volvé a abrir CorelDRAW.\n\n" + "(" + e.Message + ")";
+                                  "Descargalo de microsoft.com/edge/webview2 y volvé a abrir CorelDRAW.\n\n(" + e.Message + ")";
                 }
             };
         }
@@ -167,7 +168,7 @@ namespace Circular.CorelDraw
             }
             catch (Exception ex)
             {
-                var inner = ex is System.Reflection.TargetInvocationException && ex.InnerException != null
+                var inner = ex is TargetInvocationException && ex.InnerException != null
                     ? ex.InnerException : ex;
                 response = BridgeResponse.Failure(request.Id, inner.Message,
                     (inner as HostException)?.Code);
@@ -179,28 +180,28 @@ namespace Circular.CorelDraw
         private static bool OpenExternal(string url)
         {
             if (!PanelSecurity.IsExternalUrlAllowed(url)) return false;
-            _ = Task.Run(() => System.Diagnostics.Process.Start(
-                new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true }));
+            _ = Task.Run(() => Process.Start(
+                new ProcessStartInfo(url) { UseShellExecute = true }));
             return true;
         }
 
-        private static string ReadOptionalString(System.Text.Json.JsonElement p, string name)
+        private static string ReadOptionalString(JsonElement p, string name)
         {
-            System.Text.Json.JsonElement value;
-            return p.TryGetProperty(name, out value) && value.ValueKind == System.Text.Json.JsonValueKind.String
+            JsonElement value;
+            return p.TryGetProperty(name, out value) && value.ValueKind == JsonValueKind.String
                 ? value.GetString() : null;
         }
 
-        private static int[] ReadIndexes(System.Text.Json.JsonElement p)
+        private static int[] ReadIndexes(JsonElement p)
         {
-            System.Text.Json.JsonElement node;
-            if (!p.TryGetProperty("indexes", out node) || node.ValueKind != System.Text.Json.JsonValueKind.Array)
+            JsonElement node;
+            if (!p.TryGetProperty("indexes", out node) || node.ValueKind != JsonValueKind.Array)
                 return null;
-            var list = new System.Collections.Generic.List<int>();
+            var list = new List<int>();
             foreach (var item in node.EnumerateArray())
             {
                 int n;
-                if (item.ValueKind == System.Text.Json.JsonValueKind.Number && item.TryGetInt32(out n))
+                if (item.ValueKind == JsonValueKind.Number && item.TryGetInt32(out n))
                     list.Add(n);
             }
             return list.ToArray();
